@@ -16,6 +16,7 @@ namespace GalleryTests
     public class Host : IDisposable
     {
         public readonly string Photos;
+        public readonly string Name;
         public readonly string Url;
         readonly Process server;
 
@@ -23,8 +24,8 @@ namespace GalleryTests
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "start.sh"))) root = Path.GetDirectoryName(root);
-            string name = "test" + Guid.NewGuid().ToString("N");
-            Photos = Path.Combine(root, "site", name);
+            Name = "test" + Guid.NewGuid().ToString("N");
+            Photos = Path.Combine(root, "site", Name);
             Directory.CreateDirectory(Path.Combine(Photos, "sub"));
             File.WriteAllBytes(Path.Combine(Photos, "red.jpg"), WithExif(Image(Color.Red, ImageFormat.Jpeg), "Canon", "EOS 5D", "2026:01:02 03:04:05"));
             File.WriteAllBytes(Path.Combine(Photos, "green.jpg"), Image(Color.Green, ImageFormat.Jpeg));
@@ -37,7 +38,7 @@ namespace GalleryTests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             server = Process.Start(new ProcessStartInfo("bash", "start.sh " + port) { WorkingDirectory = root, UseShellExecute = false });
-            Url = "http://localhost:" + port + "/" + name + "/";
+            Url = "http://localhost:" + port + "/" + Name + "/";
             for (int i = 0; i < 120; i++)
             {
                 try { Get("x.img?action=zzz"); return; }

@@ -53,6 +53,7 @@ namespace DirListModule
                 }
                 Response.Write("</h3>\n");
                 DirFileList(new DirectoryInfo(Request.PhysicalPath), Request, Response, strTheme);
+                httpApp.CompleteRequest();
             }
         }
 

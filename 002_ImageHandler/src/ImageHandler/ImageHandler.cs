@@ -146,7 +146,7 @@ namespace ImageHandler
             Response.Write("</h3>\n");
 
             // Create the navigation
-            string fullDirPath = Request.PhysicalPath.Substring(0, Request.PhysicalPath.LastIndexOf('\\'));
+            string fullDirPath = Request.PhysicalPath.Substring(0, Request.PhysicalPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
             System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(fullDirPath);
             System.IO.FileInfo[] Files = dir.GetFiles("*.jpg");
             int iFileIndex=0;

@@ -144,14 +144,14 @@ namespace ImageHandler
                 else
                 {
                     //handle the file name
-                    strLink += dirParts[idx].Substring(0, dirParts[idx].Length-5);
-                    Response.Write("<a href=\"" + strLink + "/\">" + dirParts[idx].Substring(0, dirParts[idx].Length-5) + "</a>");
+                    strLink += dirParts[idx].Substring(0, dirParts[idx].Length-4);
+                    Response.Write("<a href=\"" + strLink + "/\">" + dirParts[idx].Substring(0, dirParts[idx].Length-4) + "</a>");
                 }
             }
             Response.Write("</h3>\n");
 
             // Create the navigation
-            string fullDirPath = Request.PhysicalPath.Substring(0, Request.PhysicalPath.LastIndexOf('\\'));
+            string fullDirPath = Request.PhysicalPath.Substring(0, Request.PhysicalPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
             System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(fullDirPath);
             System.IO.FileInfo[] Files = dir.GetFiles("*.jpg");
             int iFileIndex=0;
@@ -262,6 +262,7 @@ namespace ImageHandler
 
                         break;
             
+                    case FileAttributes.Normal:
                     case FileAttributes.Archive:
                         if ( Item.Name.ToLower().EndsWith(".jpg") || Item.Name.ToLower().EndsWith(".gif") || Item.Name.ToLower().EndsWith(".png") )
                         {
