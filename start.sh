@@ -7,7 +7,6 @@ RUN=$(mktemp -d)
 cat > "$RUN/nginx.conf" <<CONF
 daemon off;
 pid $RUN/nginx.pid;
-error_log $RUN/error.log;
 events {}
 http {
     access_log off;
