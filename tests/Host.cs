@@ -24,14 +24,16 @@ namespace GalleryTests
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "start.sh"))) root = Path.GetDirectoryName(root);
-            Name = "test" + Guid.NewGuid().ToString("N");
+            Name = "test \"" + Guid.NewGuid().ToString("N") + "\"";
             Photos = Path.Combine(root, "site", Name);
-            Directory.CreateDirectory(Path.Combine(Photos, "sub"));
-            File.WriteAllBytes(Path.Combine(Photos, "red.jpg"), WithExif(Image(Color.Red, ImageFormat.Jpeg), "Canon", "EOS 5D", "2026:01:02 03:04:05"));
+            Directory.CreateDirectory(Path.Combine(Photos, "sub & more"));
+            File.WriteAllBytes(Path.Combine(Photos, "red.jpg"), WithExif(Image(Color.Red, ImageFormat.Jpeg), "Bell & Howell", "Dial 35", "2026:01:02 03:04:05"));
             File.WriteAllBytes(Path.Combine(Photos, "green.jpg"), Image(Color.Green, ImageFormat.Jpeg));
             File.WriteAllBytes(Path.Combine(Photos, "blue.png"), Image(Color.Blue, ImageFormat.Png));
             File.WriteAllText(Path.Combine(Photos, "notes.html"), "<p>notes</p>");
             File.WriteAllText(Path.Combine(Photos, "readme.txt"), "no image");
+            File.SetAttributes(Path.Combine(Photos, "readme.txt"), FileAttributes.ReadOnly);
+            File.SetAttributes(Path.Combine(Photos, "sub & more"), FileAttributes.Directory | FileAttributes.ReadOnly);
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

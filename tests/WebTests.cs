@@ -43,7 +43,7 @@ namespace GalleryTests
             Assert.Contains("href=\"/theme/style.css\"", page);
             Assert.Contains("dir.rss?category=directory\"", page);
             Assert.Contains("<h3>g a l l e r y : ", page);
-            Assert.Contains("href=\"sub/\"><IMG class=thumbnail SRC=\"/theme/folderIcon.jpg\">", page);
+            Assert.Contains("href=\"sub &amp; more/\"><IMG class=thumbnail SRC=\"/theme/folderIcon.jpg\">", page);
             foreach (string name in new[] { "red.jpg", "green.jpg", "blue.png", "notes.html", "readme.txt" })
                 Assert.Contains("SRC=\"" + name + ".img?action=thumbnail\"", page);
             Assert.Equal(new[] { 3, 3 }, Regex.Matches(page, "<tr>.*?</tr>", RegexOptions.Singleline).Cast<Match>()
@@ -54,19 +54,21 @@ namespace GalleryTests
         public void ImagePageLinksTheOtherJpgAndShowsExif()
         {
             string page = host.Get("red.jpg.img?action=page");
-            Assert.Contains(">red.jpg</a></h3>", page);
+            string folder = host.Name.Replace("\"", "&quot;");
+            Assert.Contains(">" + folder + "/</a><a href=\"http://localhost/" + folder + "/red.jpg\">red.jpg</a></h3>", page);
             Assert.Matches("href=\"green.jpg.img\\?action=page\">(previous|next)</a>", page);
-            Assert.Contains("src=\"/" + host.Name + "/red.jpg.img?action=preview\" alt=\"Canon\0\nEOS 5D\0\n2026:01:02 03:04:05\0\n\"", page);
+            Assert.Contains("src=\"/" + folder + "/red.jpg.img?action=preview\" alt=\"Bell &amp; Howell\0\nDial 35\0\n2026:01:02 03:04:05\0\n\"", page);
         }
 
         [Fact]
         public void FolderFeedHasAnItemForEachEntry()
         {
             var items = XDocument.Parse(host.Get("dir.rss?category=directory")).Root.Element("channel").Elements("item");
-            Assert.Equal(new[] { "blue.png", "green.jpg", "notes.html", "readme.txt", "red.jpg", "sub" },
+            Assert.Equal(new[] { "blue.png", "green.jpg", "notes.html", "readme.txt", "red.jpg", "sub & more" },
                 items.Select(item => item.Element("title").Value).OrderBy(title => title));
             string feed = string.Concat(items.Select(item => item.Element("description").Value));
-            Assert.Contains("/red.jpg.img?action=thumbnail", feed);
+            Assert.Contains(host.Name.Replace("\"", "&quot;") + "/red.jpg.img?action=thumbnail\"", feed);
+            Assert.EndsWith("/" + host.Name + "/red.jpg.img?action=page", items.Single(item => item.Element("title").Value == "red.jpg").Element("link").Value);
             Assert.Contains("/theme/folderIcon.jpg", feed);
             Assert.Contains("/theme/htmlIcon.jpg", feed);
             Assert.Contains("/theme/unknownIcon.jpg", feed);
@@ -79,8 +81,9 @@ namespace GalleryTests
             string page = host.Get("red.jpg.rss?category=page");
             Assert.StartsWith("<html><head><title>gallery</title></head><body>", page);
             Assert.EndsWith("</body></html>\n", page);
+            Assert.Contains(">" + host.Name.Replace("\"", "&quot;") + "/</a>", page);
             Assert.Contains(">red.jpg</a></h3>", page);
-            Assert.Contains("<tr><td class=exifRow>EOS 5D\0</td></tr>", page);
+            Assert.Contains("<tr><td class=exifRow>Bell &amp; Howell\0</td></tr>", page);
         }
     }
 }

@@ -88,7 +88,7 @@ namespace DirListModule
                     i_counter++;
                 }
 
-                switch (i.Attributes)
+                switch (i.Attributes & FileAttributes.Directory)
                 {
                     case FileAttributes.Directory:
                         Response.Write("<td align=center class=thumbnail><a class=thumbnail href=\"" + HttpUtility.HtmlAttributeEncode(Request.PathInfo + i.Name) + "/\"><IMG class=thumbnail SRC=\"" + strFolderIcon + "\"></A><br><font size=3><< " + HttpUtility.HtmlEncode(i.Name) + " >></font></td>");

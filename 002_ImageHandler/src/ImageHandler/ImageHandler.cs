@@ -90,6 +90,7 @@ namespace ImageHandler
                     c.SetCacheability(HttpCacheability.ServerAndPrivate);
                     c.SetValidUntilExpires(true);
                 }
+                imgOriginal.Dispose();
 
             }
             catch ( System.Exception que )
@@ -133,14 +134,14 @@ namespace ImageHandler
                 if ( idx != dirParts.Length-1 )
                 {
                     strLink += dirParts[idx];
-                    Response.Write("<a href=\"" + strLink + "/\">" + dirParts[idx] + "/</a>");
+                    Response.Write("<a href=\"" + HttpUtility.HtmlAttributeEncode(strLink) + "/\">" + HttpUtility.HtmlEncode(dirParts[idx]) + "/</a>");
                     strLink += "/";
                 }
                 else
                 {
                     //handle the file name
                     strLink += dirParts[idx].Substring(0, dirParts[idx].Length-4);
-                    Response.Write("<a href=\"" + strLink + "\">" + dirParts[idx].Substring(0,dirParts[idx].Length-4) + "</a>");
+                    Response.Write("<a href=\"" + HttpUtility.HtmlAttributeEncode(strLink) + "\">" + HttpUtility.HtmlEncode(dirParts[idx].Substring(0,dirParts[idx].Length-4)) + "</a>");
                 }
             }
             Response.Write("</h3>\n");
@@ -162,7 +163,7 @@ namespace ImageHandler
                     Response.Write("<td class=navTDPrev>");
                     // handle previous
                     if ( iFileIndex > 0 )
-                        Response.Write("<a class=navA href=\"" + Files[iFileIndex-1].Name + ".img?action=page\">previous</a>");
+                        Response.Write("<a class=navA href=\"" + HttpUtility.HtmlAttributeEncode(Files[iFileIndex-1].Name) + ".img?action=page\">previous</a>");
                     else
                         Response.Write("<div class=noLink>--</div>");
 
@@ -172,7 +173,7 @@ namespace ImageHandler
                     if ( (Files.Length-1) == iFileIndex )
                         Response.Write("<div class=noLink>--</div>");
                     else
-                        Response.Write("<a class=navA href=\"" + Files[iFileIndex+1].Name + ".img?action=page\">next</a></td></tr>");
+                        Response.Write("<a class=navA href=\"" + HttpUtility.HtmlAttributeEncode(Files[iFileIndex+1].Name) + ".img?action=page\">next</a></td></tr>");
 
                     break;
                 }
@@ -184,7 +185,7 @@ namespace ImageHandler
             // Create main part of page
             string strExif = GetExif(Request.PhysicalPath.Substring(0, Request.PhysicalPath.Length - 4));
 
-            Response.Write("<center><a alt=\"" + strExif + "\" href=\"" + Request.Path.Substring(0, Request.Path.Length - 4) + "\"><img class=imgMain src=\"" + Request.Path.Substring(0, Request.Path.Length - 4) + ".img?action=preview\" alt=\"" + strExif + "\"></a><br><br>[click image for full size]</center>");
+            Response.Write("<center><a alt=\"" + HttpUtility.HtmlAttributeEncode(strExif) + "\" href=\"" + HttpUtility.HtmlAttributeEncode(Request.Path.Substring(0, Request.Path.Length - 4)) + "\"><img class=imgMain src=\"" + HttpUtility.HtmlAttributeEncode(Request.Path.Substring(0, Request.Path.Length - 4)) + ".img?action=preview\" alt=\"" + HttpUtility.HtmlAttributeEncode(strExif) + "\"></a><br><br>[click image for full size]</center>");
 
             string strFooter = "";
 
@@ -201,6 +202,7 @@ namespace ImageHandler
             Image ExifImage = Image.FromFile(strImagePath);
 
             PropertyItem[]  propItems = ExifImage.PropertyItems;
+            ExifImage.Dispose();
 
             foreach (PropertyItem propItem in propItems)
             {

@@ -71,7 +71,7 @@ namespace ImageHandler
                     imgResized.Dispose();
 
                     HttpCachePolicy c = context.Response.Cache;
-                    c.VaryByParams["action"] = true;
+                    c.VaryByParams["category"] = true;
                     c.SetExpires(DateTime.Now.AddMinutes(30));
                     c.SetCacheability(HttpCacheability.ServerAndPrivate);
                     c.SetValidUntilExpires(true);
@@ -90,11 +90,12 @@ namespace ImageHandler
                     imgResized.Dispose();
 
                     HttpCachePolicy c = context.Response.Cache;
-                    c.VaryByParams["action"] = true;
+                    c.VaryByParams["category"] = true;
                     c.SetExpires(DateTime.Now.AddMinutes(30));
                     c.SetCacheability(HttpCacheability.ServerAndPrivate);
                     c.SetValidUntilExpires(true);
                 }
+                imgOriginal.Dispose();
 
             }
             catch ( System.Exception que )
@@ -138,14 +139,14 @@ namespace ImageHandler
                 if ( idx != dirParts.Length-1 )
                 {
                     strLink += dirParts[idx];
-                    Response.Write("<a href=\"" + strLink + "/\">" + dirParts[idx] + "/</a>");
+                    Response.Write("<a href=\"" + HttpUtility.HtmlAttributeEncode(strLink) + "/\">" + HttpUtility.HtmlEncode(dirParts[idx]) + "/</a>");
                     strLink += "/";
                 }
                 else
                 {
                     //handle the file name
                     strLink += dirParts[idx].Substring(0, dirParts[idx].Length-4);
-                    Response.Write("<a href=\"" + strLink + "/\">" + dirParts[idx].Substring(0, dirParts[idx].Length-4) + "</a>");
+                    Response.Write("<a href=\"" + HttpUtility.HtmlAttributeEncode(strLink) + "/\">" + HttpUtility.HtmlEncode(dirParts[idx].Substring(0, dirParts[idx].Length-4)) + "</a>");
                 }
             }
             Response.Write("</h3>\n");
@@ -167,7 +168,7 @@ namespace ImageHandler
                     Response.Write("<td class=navTDPrev>");
                     // handle previous
                     if ( iFileIndex > 0 )
-                        Response.Write("<a class=navA href=\"" + Files[iFileIndex-1].Name + ".img?action=page\">previous</a>");
+                        Response.Write("<a class=navA href=\"" + HttpUtility.HtmlAttributeEncode(Files[iFileIndex-1].Name) + ".img?action=page\">previous</a>");
                     else
                         Response.Write("<div class=noLink>--</div>");
 
@@ -177,7 +178,7 @@ namespace ImageHandler
                     if ( (Files.Length-1) == iFileIndex )
                         Response.Write("<div class=noLink>--</div>");
                     else
-                        Response.Write("<a class=navA href=\"" + Files[iFileIndex+1].Name + ".img?action=page\">next</a></td></tr>");
+                        Response.Write("<a class=navA href=\"" + HttpUtility.HtmlAttributeEncode(Files[iFileIndex+1].Name) + ".img?action=page\">next</a></td></tr>");
 
                     break;
                 }
@@ -189,13 +190,13 @@ namespace ImageHandler
             // Create main part of page
             string strExif = GetExif(Request.PhysicalPath.Substring(0, Request.PhysicalPath.Length - 4));
 
-            Response.Write("<center><a alt=\"" + strExif + "\" href=\"" + Request.Path.Substring(0, Request.Path.Length - 4) + "\"><img class=imgMain src=\"" + Request.Path.Substring(0, Request.Path.Length - 4) + ".img?action=preview\" alt=\"" + strExif + "\"></a></center>");
+            Response.Write("<center><a alt=\"" + HttpUtility.HtmlAttributeEncode(strExif) + "\" href=\"" + HttpUtility.HtmlAttributeEncode(Request.Path.Substring(0, Request.Path.Length - 4)) + "\"><img class=imgMain src=\"" + HttpUtility.HtmlAttributeEncode(Request.Path.Substring(0, Request.Path.Length - 4)) + ".img?action=preview\" alt=\"" + HttpUtility.HtmlAttributeEncode(strExif) + "\"></a></center>");
             if ( strExif != "" )
             {
                 Response.Write("<p><br><center><table cellspacing=3 class=exif>\n");
                 Response.Write("<tr><td class=exifHeader>EXIF Data</td></tr>\n");
                 foreach ( string strLine in strExif.Split('\n') )
-                    Response.Write("<tr><td class=exifRow>" + strLine + "</td></tr>\n");
+                    Response.Write("<tr><td class=exifRow>" + HttpUtility.HtmlEncode(strLine) + "</td></tr>\n");
                 Response.Write("</table></center>\n");
             }
 
@@ -247,58 +248,58 @@ namespace ImageHandler
 
             foreach ( FileSystemInfo Item in Files )
             {
-                switch (Item.Attributes)
+                switch (Item.Attributes & FileAttributes.Directory)
                 {
                     case FileAttributes.Directory:
                         Response.Write("<item>\n" +
-                            "<trackback:ping>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=image\"></trackback:ping>\n" +
-                            "<pingback:server>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=image\"></pingback:server>\n" +
-                            "<pingback:target>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=image\"></pingback:target>\n" +
-                            "<link>" + strHostname + Request.PathInfo + Item.Name + "</link>\n" +
-                            "<wfw:comment>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=comment\"></wfw:comment>\n" +
-                            "<wfw:commentRss>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=commentRss\"></wfw:commentRss>\n" +
-                            "<slash:comments>#</slash:comments><title>" + Item.Name + "</title><pubDate>" + Item.LastWriteTime + "</pubDate>" +
-                            "<description>\n&lt;a class=\"thumbnail\" href=\"" + strHostname + strVpath + "/" + Item.Name + "/dir.rss?category=directory\"&gt; &lt;IMG border=0 class=\"thumbnail\" SRC=\"" + strHostname + strDirIcon + "\"&gt; &lt;/a&gt;</description></item>\n");
+                            "<trackback:ping>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=image\"></trackback:ping>\n" +
+                            "<pingback:server>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=image\"></pingback:server>\n" +
+                            "<pingback:target>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=image\"></pingback:target>\n" +
+                            "<link>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + "</link>\n" +
+                            "<wfw:comment>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=comment\"></wfw:comment>\n" +
+                            "<wfw:commentRss>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=commentRss\"></wfw:commentRss>\n" +
+                            "<slash:comments>#</slash:comments><title>" + HttpUtility.HtmlEncode(Item.Name) + "</title><pubDate>" + Item.LastWriteTime + "</pubDate>" +
+                            "<description>\n&lt;a class=\"thumbnail\" href=\"" + HttpUtility.HtmlEncode(HttpUtility.HtmlAttributeEncode(strHostname + strVpath + "/" + Item.Name)) + "/dir.rss?category=directory\"&gt; &lt;IMG border=0 class=\"thumbnail\" SRC=\"" + strHostname + strDirIcon + "\"&gt; &lt;/a&gt;</description></item>\n");
 
                         break;
             
-                    case FileAttributes.Normal:
                     case FileAttributes.Archive:
+                    default:
                         if ( Item.Name.ToLower().EndsWith(".jpg") || Item.Name.ToLower().EndsWith(".gif") || Item.Name.ToLower().EndsWith(".png") )
                         {
                             Response.Write("<item>\n" +
-                                "<trackback:ping>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=image\"></trackback:ping>\n" +
-                                "<pingback:server>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=image\"></pingback:server>\n" +
-                                "<pingback:target>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=image\"></pingback:target>\n" +
-                                "<link>" + strHostname + Request.PathInfo + Item.Name + ".img?action=page</link>\n" +
-                                "<wfw:comment>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=comment\"></wfw:comment>\n" +
-                                "<wfw:commentRss>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=commentRss\"></wfw:commentRss>\n" +
-                                "<slash:comments>#</slash:comments><title>" + Item.Name + "</title><pubDate>" + Item.LastWriteTime + "</pubDate>" +
-                                "<description>\n&lt;a class=\"thumbnail\" href=\"" + strHostname + strVpath + "/" + Item.Name + ".img?action=page\"&gt; &lt;IMG border=0 class=\"thumbnail\" SRC=\"" + strHostname + strVpath + "/" + Item.Name + ".img?action=thumbnail\"/&gt; &lt;/a&gt;&lt;br&gt;</description></item>\n");
+                                "<trackback:ping>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=image\"></trackback:ping>\n" +
+                                "<pingback:server>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=image\"></pingback:server>\n" +
+                                "<pingback:target>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=image\"></pingback:target>\n" +
+                                "<link>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".img?action=page</link>\n" +
+                                "<wfw:comment>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=comment\"></wfw:comment>\n" +
+                                "<wfw:commentRss>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=commentRss\"></wfw:commentRss>\n" +
+                                "<slash:comments>#</slash:comments><title>" + HttpUtility.HtmlEncode(Item.Name) + "</title><pubDate>" + Item.LastWriteTime + "</pubDate>" +
+                                "<description>\n&lt;a class=\"thumbnail\" href=\"" + HttpUtility.HtmlEncode(HttpUtility.HtmlAttributeEncode(strHostname + strVpath + "/" + Item.Name)) + ".img?action=page\"&gt; &lt;IMG border=0 class=\"thumbnail\" SRC=\"" + HttpUtility.HtmlEncode(HttpUtility.HtmlAttributeEncode(strHostname + strVpath + "/" + Item.Name)) + ".img?action=thumbnail\"/&gt; &lt;/a&gt;&lt;br&gt;</description></item>\n");
                         }
                         else if ( Item.Name.ToLower().EndsWith(".htm") || Item.Name.ToLower().EndsWith(".html") )
                         {
                             Response.Write("<item>\n" +
-                                "<trackback:ping>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=image\"></trackback:ping>\n" +
-                                "<pingback:server>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=image\"></pingback:server>\n" +
-                                "<pingback:target>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=image\"></pingback:target>\n" +
-                                "<link>" + strHostname + Request.PathInfo + Item.Name + "</link>\n" +
-                                "<wfw:comment>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=comment\"></wfw:comment>\n" +
-                                "<wfw:commentRss>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=commentRss\"></wfw:commentRss>\n" +
-                                "<slash:comments>#</slash:comments><title>" + Item.Name + "</title><pubDate>" + Item.LastWriteTime + "</pubDate>" +
-                                "<description>\n&lt;a class=\"thumbnail\" href=\"" + strHostname + strVpath + "/" + Item.Name + "\"&gt; &lt;IMG border=0 class=\"thumbnail\" SRC=\"" + strHostname + strHTMLIcon + "\"&gt; &lt;/a&gt;</description></item>\n");
+                                "<trackback:ping>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=image\"></trackback:ping>\n" +
+                                "<pingback:server>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=image\"></pingback:server>\n" +
+                                "<pingback:target>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=image\"></pingback:target>\n" +
+                                "<link>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + "</link>\n" +
+                                "<wfw:comment>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=comment\"></wfw:comment>\n" +
+                                "<wfw:commentRss>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=commentRss\"></wfw:commentRss>\n" +
+                                "<slash:comments>#</slash:comments><title>" + HttpUtility.HtmlEncode(Item.Name) + "</title><pubDate>" + Item.LastWriteTime + "</pubDate>" +
+                                "<description>\n&lt;a class=\"thumbnail\" href=\"" + HttpUtility.HtmlEncode(HttpUtility.HtmlAttributeEncode(strHostname + strVpath + "/" + Item.Name)) + "\"&gt; &lt;IMG border=0 class=\"thumbnail\" SRC=\"" + strHostname + strHTMLIcon + "\"&gt; &lt;/a&gt;</description></item>\n");
                         }
                         else
                         {
                             Response.Write("<item>\n" +
-                                "<trackback:ping>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=image\"></trackback:ping>\n" +
-                                "<pingback:server>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=image\"></pingback:server>\n" +
-                                "<pingback:target>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=image\"></pingback:target>\n" +
-                                "<link>" + strHostname + Request.PathInfo + Item.Name + "</link>\n" +
-                                "<wfw:comment>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=comment\"></wfw:comment>\n" +
-                                "<wfw:commentRss>" + strHostname + Request.PathInfo + Item.Name + ".rss?category=commentRss\"></wfw:commentRss>\n" +
-                                "<slash:comments>#</slash:comments><title>" + Item.Name + "</title><pubDate>" + Item.LastWriteTime + "</pubDate>" +
-                                "<description>\n&lt;a class=\"thumbnail\" href=\"" + strHostname + strVpath + "/" + Item.Name + "\"&gt; &lt;IMG border=0 class=\"thumbnail\" SRC=\"" + strHostname + strUnknownIcon + "\"&gt; &lt;/a&gt;</description></item>\n");
+                                "<trackback:ping>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=image\"></trackback:ping>\n" +
+                                "<pingback:server>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=image\"></pingback:server>\n" +
+                                "<pingback:target>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=image\"></pingback:target>\n" +
+                                "<link>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + "</link>\n" +
+                                "<wfw:comment>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=comment\"></wfw:comment>\n" +
+                                "<wfw:commentRss>" + HttpUtility.HtmlEncode(strHostname + strVpath + "/" + Item.Name) + ".rss?category=commentRss\"></wfw:commentRss>\n" +
+                                "<slash:comments>#</slash:comments><title>" + HttpUtility.HtmlEncode(Item.Name) + "</title><pubDate>" + Item.LastWriteTime + "</pubDate>" +
+                                "<description>\n&lt;a class=\"thumbnail\" href=\"" + HttpUtility.HtmlEncode(HttpUtility.HtmlAttributeEncode(strHostname + strVpath + "/" + Item.Name)) + "\"&gt; &lt;IMG border=0 class=\"thumbnail\" SRC=\"" + strHostname + strUnknownIcon + "\"&gt; &lt;/a&gt;</description></item>\n");
                         }
                         break;
                 }
@@ -316,6 +317,7 @@ namespace ImageHandler
             Image ExifImage = Image.FromFile(strImagePath);
 
             PropertyItem[]  propItems = ExifImage.PropertyItems;
+            ExifImage.Dispose();
 
             foreach (PropertyItem propItem in propItems)
             {
