@@ -10,9 +10,9 @@ namespace DirListModule
     {
         public void Init(HttpApplication httpApp)
         {
-            httpApp.PreRequestHandlerExecute += new EventHandler(BeginRequest);
+            httpApp.PreRequestHandlerExecute += new EventHandler(OnPreRequestHandlerExecute);
         }
-        void BeginRequest(object source, EventArgs e)
+        void OnPreRequestHandlerExecute(object source, EventArgs e)
         {
             HttpApplication httpApp = (HttpApplication)source;
             HttpContext context = httpApp.Context;

@@ -140,18 +140,18 @@ namespace ImageHandler {
             if (!Directory.Exists(directoryname))
                 Directory.CreateDirectory(directoryname);
 
-            FreeImageBitmap ThisImage2 = new FreeImageBitmap(inXSize, inYSize, FREE_IMAGE_TYPE.FIT_UINT16);
+            FreeImageBitmap ThisImage = new FreeImageBitmap(inXSize, inYSize, FREE_IMAGE_TYPE.FIT_UINT16);
             ushort[] copy = null;
             int h = inYSize - 1; Scanline<ushort> ThisScanline;
             for (int y = h, yy = 0; y > -1; --y) {   // must flip image upsidedown...
-                ThisScanline = ThisImage2.GetScanline<ushort>(yy++);
+                ThisScanline = ThisImage.GetScanline<ushort>(yy++);
                 copy = ThisScanline.Data;
                 Buffer.BlockCopy(inData, y * inXSize * sizeof(ushort), copy, 0, inXSize * sizeof(ushort));
                 ThisScanline.Data = copy;
             }
-            ThisImage2.Save(FilePath, FREE_IMAGE_FORMAT.FIF_TIFF, FREE_IMAGE_SAVE_FLAGS.TIFF_NONE); // uncompressed TIFF
-            ThisImage2.Dispose();
-            ThisImage2 = null;
+            ThisImage.Save(FilePath, FREE_IMAGE_FORMAT.FIF_TIFF, FREE_IMAGE_SAVE_FLAGS.TIFF_NONE); // uncompressed TIFF
+            ThisImage.Dispose();
+            ThisImage = null;
         }
         #endregion
     }

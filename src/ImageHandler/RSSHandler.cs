@@ -98,9 +98,9 @@ namespace ImageHandler
                 imgOriginal.Dispose();
 
             }
-            catch ( System.Exception que )
+            catch ( System.Exception ex )
             {
-                context.Response.Write(que.Message);
+                context.Response.Write(ex.Message);
             }
         }
 
