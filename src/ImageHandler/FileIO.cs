@@ -55,7 +55,7 @@ namespace ImageHandler {
         
         public TifHandler() { }
 
-        #region TifHandler.X
+        #region Flip and Rotate
         public static T[] FlipVertical<T>(T[] inSource, int inWidth, int inHeight) {
             T[] outData = new T[inSource.Length];
             Parallel.For(0, inHeight, (y) => {
@@ -102,7 +102,7 @@ namespace ImageHandler {
         }
         #endregion
 
-        #region TifHandler._Tiff
+        #region Tiff
         public ushort[] ReadTif(string inFileName, ref int inXSize, ref int inYSize, ref int inDPIx, ref int inDPIy)
         {
             try{
