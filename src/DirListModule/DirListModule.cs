@@ -28,7 +28,7 @@ namespace DirListModule
                 {
                     strTheme = strTheme + "/";
                 }                
-                string strHeaderFile = Request.PhysicalApplicationPath.ToString() + strTheme + "header.html";
+                string strHeaderFile = Request.PhysicalApplicationPath + strTheme + "header.html";
                 string strStyleSheet = strTheme + "style.css";
                 string strRSSFeed = Request.Path + "dir.rss?category=directory";
 
@@ -39,9 +39,7 @@ namespace DirListModule
                 Response.Write("<link rel=\"stylesheet\" type=\"text/css\" href=\"" + strStyleSheet + "\">\n");
                 Response.Write("<link id=\"RSSLink\" title=\"RSS\" type=\"application/rss+xml\" rel=\"alternate\" href=\"" + HttpUtility.HtmlAttributeEncode(strRSSFeed) + "\">\n");
                 Response.Write("</head><body>");
-                int i = Request.Path.Length;
                 string[] a = Request.Path.Split('/');
-                string striFolders = Request.Path.Substring(0, Request.Path.LastIndexOf("/") +1);
                 string strUrlPath = "http://" +  Request.Url.Host;
                 Response.Write("<h3>g a l l e r y : ");
                 for (int iCount = 0; iCount < (a.Length - 1); iCount++)
@@ -78,7 +76,7 @@ namespace DirListModule
 
             foreach (FileSystemInfo i in fsi)
             {
-                if (i_counter / (long)i_columns == 1)
+                if (i_counter / i_columns == 1)
                 {
                     Response.Write("</tr>\n<tr>");
                     i_counter = 1;
@@ -109,7 +107,7 @@ namespace DirListModule
                 strTheme = strTheme + "/";
             }
 
-            string strFooterFile = Request.PhysicalApplicationPath.ToString() + strTheme + "footer.html";
+            string strFooterFile = Request.PhysicalApplicationPath + strTheme + "footer.html";
             string strScript2;
             strScript2 = "";
             Response.Write(strScript2);

@@ -75,8 +75,8 @@ namespace ImageHandler
             SensorWidth = inWidth;
             SensorHeight = inHeight;
             SensorSize = inWidth * inHeight;
-            DPIx = (uint)((float)25400.0 / inMicronX);
-            DPIy = (uint)((float)25400.0 / inMicronY);
+            DPIx = (uint)(25400f / inMicronX);
+            DPIy = (uint)(25400f / inMicronY);
         }
     }
 

@@ -109,8 +109,7 @@ namespace ImageHandler {
                 if (!File.Exists(inFileName)) return null; // guard condition.
 
                 FREE_IMAGE_LOAD_FLAGS flags = FREE_IMAGE_LOAD_FLAGS.DEFAULT;
-                FreeImageBitmap bitmap = null;
-                bitmap = new FreeImageBitmap(inFileName, flags);
+                FreeImageBitmap bitmap = new FreeImageBitmap(inFileName, flags);
                 inXSize = bitmap.Width; inYSize = bitmap.Height;
                 int iStart = 0, iEnd = inYSize;  // starting and ending rows
 
@@ -122,8 +121,8 @@ namespace ImageHandler {
                 } else {
                     return null;
                 }
-                if (bitmap.InfoHeader.biXPelsPerMeter > 0) inDPIx = (int)((double)bitmap.InfoHeader.biXPelsPerMeter / 39.3700787);  // CONVERT FROM PIXELSperMeter TO DPI
-                if (bitmap.InfoHeader.biYPelsPerMeter > 0) inDPIy = (int)((double)bitmap.InfoHeader.biYPelsPerMeter / 39.3700787);
+                if (bitmap.InfoHeader.biXPelsPerMeter > 0) inDPIx = (int)(bitmap.InfoHeader.biXPelsPerMeter / 39.3700787);  // CONVERT FROM PIXELSperMeter TO DPI
+                if (bitmap.InfoHeader.biYPelsPerMeter > 0) inDPIy = (int)(bitmap.InfoHeader.biYPelsPerMeter / 39.3700787);
 
                 tempData = FlipVertical<ushort>(tempData, inXSize, inYSize);
                 bitmap.Dispose(); bitmap = null;

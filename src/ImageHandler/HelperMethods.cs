@@ -48,7 +48,7 @@ namespace ImageHandler
         {
             char[] cData = StringToCharArray(inData, inLength);
             byte[] retArray = new byte[inLength];
-            for (int i = 0; i < inLength; i++) retArray[i] = (byte)Convert.ToByte(cData[i]);
+            for (int i = 0; i < inLength; i++) retArray[i] = Convert.ToByte(cData[i]);
             return retArray;
         }
 
@@ -367,7 +367,7 @@ namespace ImageHandler
             {
                 writer.Write(headerDummy);
                 for (int i = 0; i < SensorSize; i++)
-                    writer.Write((UInt16)theImage[i]);
+                    writer.Write(theImage[i]);
             }
         }
 
@@ -389,7 +389,7 @@ namespace ImageHandler
             {
                 writer.Write(headerDummy);
                 for (int i = 0; i < SensorSize; i++)
-                    writer.Write((Int16)theImage[i]);
+                    writer.Write(theImage[i]);
             }
         }
 
@@ -408,7 +408,7 @@ namespace ImageHandler
             {
                 writer.Write(headerDummy);
                 for (int i = 0; i < SensorSize; i++)
-                    writer.Write((uint)theImage[i]);
+                    writer.Write(theImage[i]);
             }
         }
 

@@ -108,7 +108,7 @@ namespace ImageHandler
             string strTheme = ConfigurationManager.AppSettings["ThemeDirectory"];
             if ( strTheme.Substring(strTheme.Length-1, 1) != "/" ) strTheme += "/";
 
-            string strServerRoot = Request.PhysicalApplicationPath.ToString() + strTheme;
+            string strServerRoot = Request.PhysicalApplicationPath + strTheme;
             string strFooterFile = strServerRoot + "imageFooter.html";
             string strHeaderFile = strServerRoot + "imageHeader.html";
             string strStyleFile = strTheme + "style.css";
@@ -122,9 +122,6 @@ namespace ImageHandler
 
             // Create the breadcrumb
             // get the current directory and break it up its constituent parts
-            int iLen1 = Request.Path.Length;
-            string strDir = Request.Path.Substring(0, Request.Path.LastIndexOf("/")+1);
-            string strThisFile = Request.Path.Substring(strDir.Length, iLen1-strDir.Length-5);
             string[] dirParts = Request.Path.Split('/');
             string strLink = "http://" + Request.Url.Host;
 
